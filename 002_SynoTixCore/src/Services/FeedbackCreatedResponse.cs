@@ -23,6 +23,14 @@ namespace SynoTix.Core.Services
         public IEnumerable<ApiFeedbackAttachment> attachments { get; set; }
     }
 
+    public class ApiFeedbackParty
+    {
+        public string firstname { get; set; }
+        public string surname { get; set; }
+        public string phonenumber { get; set; }
+        public string email { get; set; }
+    }
+
     public class ApiFeedbackLocation
     {
         public string description { get; set; }

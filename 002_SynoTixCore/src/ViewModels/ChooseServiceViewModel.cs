@@ -47,7 +47,7 @@ namespace SynoTix.Core.ViewModels
 
         public ChooseServiceViewModel(IMvxMessenger messenger, IFeedbackDataService feedbackService,
             ILocationService locationService, IMvxWebBrowserTask browserTask, IPersistentDataStoreService persistentDataStoreService)
-            : base(messenger, feedbackService, persistentDataStoreService, checkAccepted: true)
+            : base(messenger, feedbackService, persistentDataStoreService, listenToSettingsChanges: true)
         {
             _locationService = locationService;
             _browserTask = browserTask;
@@ -366,7 +366,7 @@ namespace SynoTix.Core.ViewModels
 
                 ShowViewModel<ChooseTypeViewModel>(new
                 {
-                    feedbackId = _feedback.Id
+                    id = _feedback.Id
                 });
             }
             else

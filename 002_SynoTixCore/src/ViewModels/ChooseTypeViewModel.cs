@@ -90,7 +90,7 @@ namespace SynoTix.Core.ViewModels
         	Validate();
             // Passes the feedback id and chosen type id to the next screen as navigation
             // parameters.
-            ShowViewModel<SendFeedbackViewModel>(new { id = _feedback.Id,type= type.id});
+            ShowViewModel<SendFeedbackViewModel>(new { feedbackId = _feedback.Id,type= type.id});
         }
 	}
 }

@@ -44,8 +44,9 @@ namespace SynoTix.Core.ViewModels
 
         public void DoBackToBeginningCommand()
         {
-        	// Returns to the service choice, keeping the same feedback id.
-        	ShowViewModel<ChooseServiceViewModel>(new { id = _feedback.Id});
+        	// Returns to the service choice with this feedback as the previous one, whose contact
+        	// details the new draft keeps.
+        	ShowViewModel<ChooseServiceViewModel>(new { prevId = _feedback.Id});
         }
 
 
