@@ -6,7 +6,14 @@ namespace SynoTix.Core.Services
     {
         protected AbstractPlatformSettingsService() {}
 
-        private const string ServiceBaseUrl = "https://demo.service.example";
+        /// <summary>
+        /// Every endpoint is built from this; a platform may supply its own.
+        /// </summary>
+        protected virtual string ServiceBaseUrl
+        {
+            get { return "https://demo.service.example"; }
+        }
+
         private const string PrivacyPolicyUrl = "http://demo.service.example/{0}/privacypolicy?isapp=true";
 
         public abstract string OAuthClientId { get; }
