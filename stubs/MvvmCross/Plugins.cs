@@ -15,12 +15,10 @@ namespace Cirrious.MvvmCross.Plugins.Messenger
 {
     public abstract class MvxMessage
     {
+        /// <summary>Nothing here reads the sender, so it is not kept.</summary>
         protected MvxMessage(object sender)
         {
-            Sender = sender;
         }
-
-        public object Sender { get; }
     }
 
     /// <summary>The subscription lives as long as its token does.</summary>
