@@ -178,6 +178,11 @@ namespace SynoTix.Tests
             var second = new TestApp(first.DataFolder);
             var resumed = second.On<SendFeedbackViewModel>();
             Assert.Equal(("Dike leaks", "Waterschap Amstel, Gooi en Vecht"), (resumed.Description, resumed.ServiceName));
+            second.Type("BackCommand", "RefreshServicesCommand");
+            second.FindServices("fix 52.09 5.12");
+            second.Type("Services[0].GiveFeedbackCommand", "Types[0].ChooseTypeCommand");
+            var moved = second.On<SendFeedbackViewModel>();
+            Assert.Equal(("Dike leaks", "Gemeente Utrecht"), (moved.Description, moved.ServiceName));
             second.Type("SendCommand");
             TestApp.WaitFor(() => second.Screen is ThankYouViewModel);
             second.Type("quit");

@@ -82,6 +82,7 @@ namespace SynoTix.Core.ViewModels
                     else
                     {
                         // temporary restore state from persistent store
+                        _feedback = feedback;
                         ShowViewModel<SendFeedbackViewModel>(new
                         {
                             feedbackId = feedback.Id
