@@ -109,7 +109,7 @@ namespace SynoTix.Core.Services
                 };
 
                 // Produces a query such as "platform=ios&devicemodel=x" from the name/value pairs.
-                baseUri.Query = string.Join("&", query.Select(i => string.Format("{0}={1}", Uri.EscapeUriString(i.Item1), Uri.EscapeUriString(i.Item2))));
+                baseUri.Query = string.Join("&", query.Select(i => string.Format("{0}={1}", Uri.EscapeDataString(i.Item1), Uri.EscapeDataString(i.Item2))));
 
                 var response = await r.GetAsync(baseUri.Uri);
 
