@@ -273,10 +273,11 @@ namespace SynoTix.Core.Services
 					var response = await _feedbackService.GetCurrentAppVersionAsync(platform, deviceModel);
                     if (response != null)
                     {
-                        // An update is reported if either the version or the build is newer; any
-                        // failure is swallowed and nothing is published.
-                        if (CompareVersionNumbers(response.version, currentVersion) > 0 ||
-                            CompareVersionNumbers(response.build, currentBuild) > 0)
+                        // An update is reported if the version is newer, or if it is the same and the
+                        // build is newer; any failure is swallowed and nothing is published.
+                        var versionCompare = CompareVersionNumbers(response.version, currentVersion);
+                        if (versionCompare > 0 ||
+                            versionCompare == 0 && CompareVersionNumbers(response.build, currentBuild) > 0)
                         {
                             _messenger.Publish(new UpdateAvailableMessage(this)
                             {
