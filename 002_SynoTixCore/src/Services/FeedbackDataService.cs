@@ -177,13 +177,15 @@ namespace SynoTix.Core.Services
         }
 
         /// <summary>
-        /// Replaces the whole table; a duplicate id throws from ToDictionary and leaves the table
-        /// cleared but not replaced. This runs outside _lock, unlike GetType.
+        /// Replaces the whole table under _lock, as GetType reads it; a duplicate id throws from
+        /// ToDictionary and leaves the earlier table in place.
         /// </summary>
         public void SetTypes(IEnumerable<FeedbackType> types)
         {
-            _types.Clear();
-            _types = types.ToDictionary(x => x.id.ToString());
+            lock (_lock)
+            {
+                _types = types.ToDictionary(x => x.id.ToString());
+            }
         }
 
         public IEnumerable<FeedbackType> GetTypes()
