@@ -87,7 +87,7 @@ namespace SynoTix.Core.Services
         
         #endregion
 
-        #region IPersistentDataService implementation
+        #region IPersistentDataStoreService implementation
 
         public void StoreFeedback(Feedback feedback)
         {

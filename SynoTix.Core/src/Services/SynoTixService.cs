@@ -31,18 +31,18 @@ namespace SynoTix.Core.Services
         {
             var feedbackResponse = new PostFeedbackResponse();
 
-            using (var r = new HttpClient())
+            using (var client = new HttpClient())
             {
-                r.BaseAddress = new Uri(_settings.SynoTixUri);
+                client.BaseAddress = new Uri(_settings.SynoTixUri);
 
                 var oauthToken = await GetOauthToken();
                 // Without a token no request is sent and the response comes back with neither the
                 // created nor the error reply set.
                 if (oauthToken != null)
                 {
-                    r.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(oauthToken.token_type, oauthToken.access_token);
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(oauthToken.token_type, oauthToken.access_token);
 
-                    var response = await r.PostAsync("api/v1/feedback", new StringContent(_jsonConverter.SerializeObject(feedback), Encoding.UTF8, "application/json"));
+                    var response = await client.PostAsync("api/v1/feedback", new StringContent(_jsonConverter.SerializeObject(feedback), Encoding.UTF8, "application/json"));
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -63,14 +63,14 @@ namespace SynoTix.Core.Services
 
         public async Task<GetFeedbackServiceResponse> GetFeedbackServiceAsync(double lat, double lon, double? accuracy)
         {
-            using (var r = new HttpClient())
+            using (var client = new HttpClient())
             {
-                r.BaseAddress = new Uri(_settings.SynoTixUri);
+                client.BaseAddress = new Uri(_settings.SynoTixUri);
 
                 var oauthToken = await GetOauthToken();
                 if (oauthToken != null)
                 {
-                    r.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(oauthToken.token_type, oauthToken.access_token);
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(oauthToken.token_type, oauthToken.access_token);
 
                     // Invariant culture keeps the decimal point a dot, so 59.33 stays "59.33"
                     // rather than "59,33" under a comma-decimal UI language; the language itself
@@ -82,7 +82,7 @@ namespace SynoTix.Core.Services
                         requestUri += string.Format(CultureInfo.InvariantCulture, "&accuracy={0}", accuracy);
                     }
 
-                    var response = await r.GetAsync(requestUri);
+                    var response = await client.GetAsync(requestUri);
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -97,7 +97,7 @@ namespace SynoTix.Core.Services
 
         public async Task<VersionResponse> GetCurrentAppVersionAsync(string platform, string deviceModel)
         {
-            using (var r = new HttpClient())
+            using (var client = new HttpClient())
             {
                 // The leading slash makes the path absolute, replacing any path already in the
                 // configured base address.
@@ -111,7 +111,7 @@ namespace SynoTix.Core.Services
                 // Produces a query such as "platform=ios&devicemodel=x" from the name/value pairs.
                 baseUri.Query = string.Join("&", query.Select(i => string.Format("{0}={1}", Uri.EscapeDataString(i.Item1), Uri.EscapeDataString(i.Item2))));
 
-                var response = await r.GetAsync(baseUri.Uri);
+                var response = await client.GetAsync(baseUri.Uri);
 
                 if (response.IsSuccessStatusCode)
                 {

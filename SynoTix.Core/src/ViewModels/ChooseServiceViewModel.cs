@@ -438,13 +438,13 @@ namespace SynoTix.Core.ViewModels
             return true;
         }
 
-        private void OnFeedbackServiceDefinition(FeedbackServiceDefinitionMessage feedbackService)
+        private void OnFeedbackServiceDefinition(FeedbackServiceDefinitionMessage message)
         {
             // Answers that arrive when no query is pending, for example after a failure reset the
             // flags, are dropped.
             if (!IsQueryingFeedbackServices) return;
 
-            if (feedbackService == null || !feedbackService.IsSuccessful)
+            if (message == null || !message.IsSuccessful)
             {
                 ErrorMessage = LocalizedString["ErrorNoServicesLocationOrNetworkError"];
                 IsQueryingFeedbackServices = IsRefreshingServices = false;
@@ -471,8 +471,8 @@ namespace SynoTix.Core.ViewModels
 
                 // The Select is lazy, so enumerating it more than once builds new items and new
                 // commands each time.
-                Services = feedbackService.Services != null ? 
-                    feedbackService.Services.Select(s => new FeedbackServiceItem() { Name = s.name, Description = s.description, Base64Logo = s.logo,
+                Services = message.Services != null ? 
+                    message.Services.Select(s => new FeedbackServiceItem() { Name = s.name, Description = s.description, Base64Logo = s.logo,
                         GiveFeedbackCommand = new MvxCommand(() => OnGiveFeedbackCommand(s)) }) : null;
             }
         }

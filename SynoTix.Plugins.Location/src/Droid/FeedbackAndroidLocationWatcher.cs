@@ -101,10 +101,10 @@ namespace SynoTix.Plugins.Location.Droid
             }
         }
 
-        public void OnLocationChanged(LocationResult androidLocation)
+        public void OnLocationChanged(LocationResult locationResult)
         {
             // Empty results are traced and dropped, so listeners never receive null.
-            if (androidLocation == null || androidLocation.LastLocation == null)
+            if (locationResult == null || locationResult.LastLocation == null)
             {
                 MvxTrace.Trace("Android: Null location seen");
                 return;
@@ -113,7 +113,7 @@ namespace SynoTix.Plugins.Location.Droid
             MvxGeoLocation location;
             try
             {
-                location = CreateLocation(androidLocation.LastLocation);
+                location = CreateLocation(locationResult.LastLocation);
             }
             catch (System.Threading.ThreadAbortException)
             {

@@ -41,13 +41,13 @@ namespace SynoTix.Plugins.Location.Droid
             return _lastLocation;
         }
 
-        public override void OnLocationResult(LocationResult p0)
+        public override void OnLocationResult(LocationResult result)
         {
             // The fix is cached before the owner is notified, so reading CurrentLocation inside
             // that callback returns this fix.
-            _lastLocation = p0.LastLocation;
-            _owner.OnLocationChanged(p0);
-            base.OnLocationResult(p0);
+            _lastLocation = result.LastLocation;
+            _owner.OnLocationChanged(result);
+            base.OnLocationResult(result);
         }
     }
 }

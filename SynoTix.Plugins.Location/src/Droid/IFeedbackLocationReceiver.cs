@@ -7,6 +7,6 @@ namespace SynoTix.Plugins.Location.Droid
     /// </summary>
     public interface IFeedbackLocationReceiver
     {
-        void OnLocationChanged(LocationResult androidLocation);
+        void OnLocationChanged(LocationResult locationResult);
     }
 }
