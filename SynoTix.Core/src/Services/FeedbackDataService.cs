@@ -58,7 +58,7 @@ namespace SynoTix.Core.Services
                         });
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     _messenger.Publish(new FeedbackServiceDefinitionMessage(this)
                     {
@@ -92,7 +92,7 @@ namespace SynoTix.Core.Services
                         }
                         _messenger.Publish(msg);
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         _messenger.Publish(new FeedbackSentMessage(this)
                         {

@@ -39,8 +39,7 @@ namespace SynoTix.Core.Services
                 // False while either expires_in or its set time is null. Example: expires_in 3600
                 // reports expired once more than 3500 seconds have passed.
                 return _expires_in.HasValue && _expires_inSetUtc.HasValue &&
-                    (DateTime.UtcNow - _expires_inSetUtc.Value).TotalSeconds > (_expires_in - ExpiresOffset) &&
-                    (_expires_in - ExpiresOffset).HasValue;
+                    (DateTime.UtcNow - _expires_inSetUtc.Value).TotalSeconds > (_expires_in - ExpiresOffset);
             }
         }
     }

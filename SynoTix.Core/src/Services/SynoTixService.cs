@@ -148,9 +148,7 @@ namespace SynoTix.Core.Services
                         var content = await oauthResponse.Content.ReadAsStringAsync();
                         if (!String.IsNullOrWhiteSpace(content))
                         {
-                            {
-                                _instanceOAuthToken = _jsonConverter.DeserializeObject<OAuthTokenResponse>(content);
-                            }
+                            _instanceOAuthToken = _jsonConverter.DeserializeObject<OAuthTokenResponse>(content);
                         }
                     }
                 }

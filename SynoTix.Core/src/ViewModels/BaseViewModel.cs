@@ -143,7 +143,6 @@ namespace SynoTix.Core.ViewModels
 				_backCommand = _backCommand ?? new MvxCommand(() =>
                 {
                     this.Close(this);
-                    return;
                 });
 				return _backCommand;
 			}

@@ -26,7 +26,7 @@ namespace SynoTix.Core.ViewModels
                 Description = t.description,
                 ImageName = t.image,
                 Order = t.order ?? int.MaxValue,
-                ChooseTypeCommand = new MvxCommand(() =>  { OnChooseTypeCommand(t); return;})
+                ChooseTypeCommand = new MvxCommand(() => OnChooseTypeCommand(t))
 			});
 
 
